@@ -118,11 +118,10 @@ namespace Launcher.Tests
         {
             string folder = LogFiles.NewFolder();
             StandIn.WriteLauncherSettings();
-            string settingsKey = string.Format(StringPool.Text40(), StringPool.Text39());
-            RegistryValueStore.SetRegistryValue(settingsKey, StringPool.Text01(), folder, true);
+            RegistryValueStore.SetRegistryValue(LauncherTests.SettingsKey, StringPool.Text01(), folder, true);
             if (middlewarePortSetting != null)
             {
-                RegistryValueStore.SetRegistryValue(settingsKey, StringPool.Text09(), middlewarePortSetting, true);
+                RegistryValueStore.SetRegistryValue(LauncherTests.SettingsKey, StringPool.Text09(), middlewarePortSetting, true);
             }
 
             string display = Environment.GetEnvironmentVariable("DISPLAY");

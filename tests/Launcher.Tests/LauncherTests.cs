@@ -10,7 +10,7 @@ namespace Launcher.Tests
 {
     public class LauncherTests
     {
-        private static readonly string SettingsKey = string.Format(StringPool.Text40(), StringPool.Text39());
+        internal static readonly string SettingsKey = string.Format(StringPool.Text40(), StringPool.Text39());
 
         [Fact]
         public void LoggerWritesItsFileAtTheChosenLevelAndDropsLowerLevels()
@@ -67,7 +67,7 @@ namespace Launcher.Tests
             Assert.Equal(StringPool.Text41(), output.ToString().Trim());
         }
 
-        internal static void WriteSettings(string logPath, string pipeName, string middlewarePath, string middlewarePort)
+        private static void WriteSettings(string logPath, string pipeName, string middlewarePath, string middlewarePort)
         {
             Assert.True(RegistryValueStore.SetRegistryValue(SettingsKey, StringPool.Text00(), 1, true));
             Assert.True(RegistryValueStore.SetRegistryValue(SettingsKey, StringPool.Text01(), logPath, true));
