@@ -32,7 +32,8 @@ namespace RegistryStorage
             {
                 string directoryname = Path.GetDirectoryName(logFile);
 
-                if (!Directory.Exists(directoryname))
+                // A plain file name has no directory part: it is written in the current folder.
+                if (!string.IsNullOrEmpty(directoryname) && !Directory.Exists(directoryname))
                 {
                     Directory.CreateDirectory(directoryname);
                 }

@@ -26,6 +26,20 @@ namespace Launcher.Tests
             Assert.Contains("kept-warning", log);
             Assert.Contains("kept-error", log);
             Assert.DoesNotContain("dropped-information", log);
+
+            // A plain file name, with no folder part, logs into the current folder.
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                Assert.True(Logger2.Configure(Logger2.LogLevel.Warning, "launcher.log"));
+                Logger2.LogWarning("kept-in-current-folder");
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+            Assert.Contains("kept-in-current-folder", LogFiles.ReadAll(folder));
         }
 
         [Fact]
