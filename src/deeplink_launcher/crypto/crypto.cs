@@ -102,7 +102,15 @@ namespace deeplink_launcher.crypto
                         // ciphertext length is big enough. Unused bytes at the end stay zero.
                         byte[] decrypted_text_bytes = new byte[encryption_stream.Length];
 
-                        crypto_stream.Read(decrypted_text_bytes, 0, decrypted_text_bytes.Length);
+                        // Read may return fewer bytes than asked for, so it is called until it
+                        // returns none.
+                        int read_total = 0;
+                        int read_count;
+
+                        while ((read_count = crypto_stream.Read(decrypted_text_bytes, read_total, decrypted_text_bytes.Length - read_total)) > 0)
+                        {
+                            read_total += read_count;
+                        }
 
                         // Trailing zero bytes decode to '\0' and are trimmed. Plaintext that
                         // itself ends in '\0' loses those characters too.
