@@ -75,7 +75,10 @@ namespace RegistryStorage
                 logconfig.WriteTo.File(logFile, outputTemplate: StringPool.Text47(), fileSizeLimitBytes: 1073741824, retainedFileCountLimit: 31, rollingInterval: RollingInterval.Day);
             }
         
+            ILogger previous = Log.Logger;
             Log.Logger = logconfig.CreateLogger();
+            // The replaced logger is disposed, which flushes and closes its file.
+            (previous as System.IDisposable)?.Dispose();
 
             return true;
         }
