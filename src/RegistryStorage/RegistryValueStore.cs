@@ -77,9 +77,12 @@ namespace RegistryStorage
 			{
 				// Only int and string are written; the key may already have been created by this
 				// point.
+				registryKey.Close();
 				return false;
 			}
 
+			// Closing the key releases its handle and writes the value out.
+			registryKey.Close();
 			return true;
 		}
 
@@ -108,7 +111,8 @@ namespace RegistryStorage
 			T defaultValue
 		)
 		{
-			RegistryKey registryKey =
+			// The using declaration closes the key on every return path.
+			using RegistryKey registryKey =
 				Registry.CurrentUser.OpenSubKey(subKey);
 
 			if (registryKey == null)
