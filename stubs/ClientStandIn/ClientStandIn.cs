@@ -67,21 +67,30 @@ namespace ClientStandIn
             }
         }
 
-        /// <summary>Serves the command pipe, one client after another, for ever.</summary>
+        /// <summary>
+        /// Serves the command pipe for ever, each client on its own thread. The next instance waits
+        /// as soon as one is taken, so the pipe never goes away between one client and the next.
+        /// </summary>
         public void Serve()
         {
             while (true)
             {
-                using (var pipe = new NamedPipeServerStream(this.pipeName, PipeDirection.InOut, 1))
-                {
-                    pipe.WaitForConnection();
-                    bool loggedIn = false;
-                    string request;
+                var pipe = new NamedPipeServerStream(this.pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                pipe.WaitForConnection();
+                new Thread(() => this.ServeClient(pipe)) { IsBackground = true }.Start();
+            }
+        }
 
-                    while ((request = Receive(pipe)) != null)
-                    {
-                        Send(pipe, this.Answer(request, ref loggedIn));
-                    }
+        private void ServeClient(NamedPipeServerStream pipe)
+        {
+            using (pipe)
+            {
+                bool loggedIn = false;
+                string request;
+
+                while ((request = Receive(pipe)) != null)
+                {
+                    Send(pipe, this.Answer(request, ref loggedIn));
                 }
             }
         }
