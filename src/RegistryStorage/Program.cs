@@ -445,7 +445,7 @@ namespace RegistryStorage
         /// The response must echo the request's method value and carry a zero result code. Only
         /// then is authenticated set.
         /// </summary>
-        public bool Login(string deeplinkid, string password)
+        public bool Login(string middlewarePath, string middlewarePort)
         {
             try
             {
@@ -456,7 +456,7 @@ namespace RegistryStorage
                     return false;
                 }
 
-                if (string.IsNullOrEmpty(deeplinkid) || string.IsNullOrEmpty(password))
+                if (string.IsNullOrEmpty(middlewarePath) || string.IsNullOrEmpty(middlewarePort))
                 {
                     Logger2.LogWarning(StringPool.Text51());
 
@@ -464,8 +464,8 @@ namespace RegistryStorage
                 }
 
                 JObject jParams = new JObject();
-                jParams.Add(StringPool.Text52(), deeplinkid);
-                jParams.Add(StringPool.Text53(), password);
+                jParams.Add(StringPool.Text52(), middlewarePath);
+                jParams.Add(StringPool.Text53(), middlewarePort);
 
                 JObject jObject = new JObject();
                 jObject.Add(StringPool.Text25(), StringPool.Text54());
