@@ -43,8 +43,7 @@ namespace RegistryStorage
         {
             try
             {
-                // The default level 1 maps to Logger2.LogLevel.Debug.
-                int logLevel = RegistryValueStore.GetRegistryValue<int>(StrConnectionInformationFile, StringPool.Text00(), 1);
+                int logLevel = RegistryValueStore.GetRegistryValue<int>(StrConnectionInformationFile, StringPool.Text00(), (int)Logger2.LogLevel.Debug);
                 string logDatPath = RegistryValueStore.GetRegistryValue<string>(StrConnectionInformationFile, StringPool.Text01(), string.Empty);
 
                 if (string.IsNullOrEmpty(logDatPath))
