@@ -307,7 +307,7 @@ namespace RegistryStorage
             // The title is formatted into the pattern as-is, so it is read as regex syntax, not
             // literal text. Window titles longer than 255 characters are cut short before
             // matching.
-            if (NativeMethods.GetWindowText(hwnd, sbWindowText, 256) > 0 && new Regex(string.Format(StringPool.Text37(), strTitle)).IsMatch(sbWindowText.ToString()))
+            if (NativeMethods.GetWindowText(hwnd, sbWindowText, sbWindowText.Capacity) > 0 && new Regex(string.Format(StringPool.Text37(), strTitle)).IsMatch(sbWindowText.ToString()))
             {
                 // 3 is SW_SHOWMAXIMIZED.
                 NativeMethods.ShowWindow(hwnd, 3);
