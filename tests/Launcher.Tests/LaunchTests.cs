@@ -12,9 +12,10 @@ using Xunit;
 namespace Launcher.Tests
 {
     /// <summary>
-    /// Jobs 2 to 7 against the client stand-in of stubs/ClientStandIn. No test waits on a message box:
-    /// where the launcher shows one, the X display is taken away first, so that Windows Forms fails to
-    /// start (for the rest of the process) and the launcher logs that instead.
+    /// The starts, settings, connect, login, licence and launch against the client stand-in of
+    /// stubs/ClientStandIn. No test waits on a message box: where the launcher shows one, the X
+    /// display is taken away first, so that Windows Forms fails to start (for the rest of the
+    /// process) and the launcher logs that instead.
     /// </summary>
     public class LaunchTests
     {

@@ -8,8 +8,8 @@ using Xunit;
 namespace Launcher.Tests
 {
     /// <summary>
-    /// Job 8 through the stand-ins of stubs/win32 (on LD_LIBRARY_PATH) and the X display of the test
-    /// run (Xvfb). The windows are made and measured here with Xlib itself.
+    /// The window search through the stand-ins of stubs/win32 (on LD_LIBRARY_PATH) and the X
+    /// display of the test run (Xvfb). The windows are made and measured here with Xlib itself.
     /// </summary>
     public class WindowTests
     {
